@@ -70,7 +70,7 @@ namespace AvatarHighFive
         Texture2D SignInNotification;
         bool WasTrial = false;
         bool DisplaySignInNotification = false;
-        int signInCount = 0;        
+        int signInCount = 120;        
         Texture2D BuyOverlay;        
         #region Code for Clicking
         bool ShowButton = false;
@@ -733,8 +733,8 @@ namespace AvatarHighFive
         }
 
         /// <summary>
-        /// Counts down the sign-in notice; once it expires the counter is rearmed to 120 frames for
-        /// the next time.
+        /// Draws the sign-in notice while it counts down; once it expires the counter is rearmed to
+        /// 120 frames for the next time.
         /// </summary>
         private void DrawBuyScreen()
         {
@@ -743,6 +743,7 @@ namespace AvatarHighFive
                 signInCount--;
                 if (signInCount > 0)
                 {
+                    spriteBatch.Draw(SignInNotification, Vector2.Zero, Color.White);
                 }
                 else
                 {

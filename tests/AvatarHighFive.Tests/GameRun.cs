@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using AvatarHighFive;
 using Microsoft.Xna.Framework.GamerServices;
@@ -56,6 +57,9 @@ namespace AvatarHighFive.Tests
             {
                 Console.SetOut(output);
                 Console.SetIn(input);
+                // A run that failed half-way may have left a celebration on in Game1's statics.
+                foreach (string field in new[] { "TrialParty", "PartyBackground" })
+                    typeof(Game1).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             }
             return run;
         }
