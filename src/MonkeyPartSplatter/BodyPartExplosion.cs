@@ -24,7 +24,7 @@ namespace MonkeyPartSplatter
         const float MaxThrowSpeed = 12.0f;
         const float MaxSpin = 0.4f;
 
-        static Random random = new Random();
+        static readonly Random random = new Random();
 
         public bool Done = false;
         public bool Drawn = false;
@@ -54,10 +54,10 @@ namespace MonkeyPartSplatter
         /// The two sheets are grids of equal frames, columns by rows; pieceCount pieces are thrown
         /// by each activation.
         /// </summary>
-        public void Load(ref Texture2D Parts, ref Texture2D Blood, int partColumns, int partRows, int bloodColumns, int bloodRows, int pieceCount)
+        public void Load(ref Texture2D parts, ref Texture2D blood, int partColumns, int partRows, int bloodColumns, int bloodRows, int pieceCount)
         {
-            PartTexture = Parts;
-            BloodTexture = Blood;
+            PartTexture = parts;
+            BloodTexture = blood;
             PartColumns = partColumns;
             PartRows = partRows;
             BloodColumns = bloodColumns;
@@ -69,7 +69,7 @@ namespace MonkeyPartSplatter
         /// Every piece starts at the position with a random part frame, direction, speed and spin;
         /// frames are drawn at their size times scale.
         /// </summary>
-        public void Activate(Vector2 Position, float scale)
+        public void Activate(Vector2 position, float scale)
         {
             Done = false;
             Drawn = false;
@@ -80,7 +80,7 @@ namespace MonkeyPartSplatter
                 double angle = random.NextDouble() * 2 * Math.PI;
                 float speed = MathHelper.Lerp(MinThrowSpeed, MaxThrowSpeed, (float)random.NextDouble());
                 Piece piece = new Piece();
-                piece.Position = Position;
+                piece.Position = position;
                 piece.Speed = new Vector2((float)Math.Cos(angle) * speed, (float)Math.Sin(angle) * speed);
                 piece.Spin = MathHelper.Lerp(-MaxSpin, MaxSpin, (float)random.NextDouble());
                 piece.Frame = RandomFrame(PartTexture, PartColumns, PartRows);

@@ -69,8 +69,8 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public struct Viewport
     {
-        public int Width;
-        public int Height;
+        internal int Width;
+        internal int Height;
 
         public float AspectRatio => (float)Width / Height;
     }

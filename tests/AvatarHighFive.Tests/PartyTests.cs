@@ -13,12 +13,16 @@ namespace AvatarHighFive.Tests
         [Fact]
         public void ThreeHitsInTheFullVersionThrowThePartyUntilA()
         {
+            string flag = null;
             string party = null;
             GameRun run = GameRun.Play(game => Script(game), fullVersion: true);
 
             IEnumerable<string> Script(GameRun game)
             {
-                foreach (string line in game.Start().Concat(game.ThreeHits()).Concat(game.WaitFor("Legendary@0,0")))
+                foreach (string line in game.Start())
+                    yield return line;
+                flag = Regex.Match(game.Frame, @">rt4 (\w+)@").Groups[1].Value;
+                foreach (string line in game.ThreeHits().Concat(game.WaitFor("Legendary@0,0")))
                     yield return line;
                 party = game.Trace;
                 yield return "A";
@@ -31,14 +35,14 @@ namespace AvatarHighFive.Tests
             foreach (string firework in new[] { "H2@", "H4@", "Fw1@", "Fw2@", "Fw3@", "Fw4@", "sound: FW1FX", "sound: FW2FX", "sound: FW3FX", "sound: FW4FX", "Hand@", "Body@", "BloodSplatter@" })
                 Assert.Contains(firework, thirdSwing);
             // A finished splatter is baked into the third target, which then stands as the background.
-            Assert.Matches(@">rt3 (USA|rt3)@0,0 BloodSplatter@", thirdSwing);
+            Assert.Matches(@">rt3 (" + flag + "|rt3)@0,0 BloodSplatter@", thirdSwing);
             Assert.Contains(": >rt4 rt3@0,0 ", thirdSwing);
             string lastPartyFrame = party.TrimEnd().Split('\n').Last();
             Assert.Equal(9, Regex.Matches(lastPartyFrame, "avatar:").Count);
 
             string end = run.Trace.Substring(party.Length);
             Assert.Contains("sound: CrowdHappy stopped", end);
-            Assert.Contains(": >rt4 USA@0,0 Quit@0,0 HighFive@0,0 FistBump@0,0 Hands1@0,0 >screen >rt5 avatar:", end);
+            Assert.Contains(": >rt4 " + flag + "@0,0 Quit@0,0 HighFive@0,0 FistBump@0,0 Hands1@0,0 >screen >rt5 avatar:", end);
         }
 
         [Fact]

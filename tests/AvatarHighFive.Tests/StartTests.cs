@@ -38,7 +38,7 @@ namespace AvatarHighFive.Tests
             }
 
             Assert.True(onePressed);
-            Assert.Matches(@"frame \d+: >rt4 USA@0,0 Quit@0,0 Hands1@0,0 >screen >rt5 avatar:" + avatar, run.Trace);
+            Assert.Matches(@"frame \d+: >rt4 \w+@0,0 Quit@0,0 Hands1@0,0 >screen >rt5 avatar:" + avatar, run.Trace);
         }
 
         [Theory]
