@@ -59,10 +59,10 @@ namespace Microsoft.Xna.Framework
 
     public struct Vector4
     {
-        public float X;
-        public float Y;
-        public float Z;
-        public float W;
+        internal float X;
+        internal float Y;
+        internal float Z;
+        internal float W;
 
         public Vector4(float x, float y, float z, float w)
         {
