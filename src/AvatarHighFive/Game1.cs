@@ -938,6 +938,7 @@ namespace AvatarHighFive
                 Celebration.CurrentPosition = TimeSpan.Zero;
                 AvatarRotation = MathHelper.PiOver2;
                 BandPosition = new Vector3(2.813f, 0.033f, 6.6295f);
+                return;
             }
                                                 
             Celebration.Update(new TimeSpan(166667), true);
@@ -1813,9 +1814,7 @@ namespace AvatarHighFive
 
         private void PlayRandomIdle()
         {
-            // Next(3) picks only the first three idle presets, so the fourth one is loaded but
-            // never chosen.
-            currentType = (AnimationType)random.Next(3);
+            currentType = (AnimationType)random.Next(4);
             idleAnimations[(int)currentType].CurrentPosition = TimeSpan.Zero;            
         }
 

@@ -15,6 +15,7 @@ namespace AvatarHighFive.Tests
         {
             string flag = null;
             string party = null;
+            string idle = null;
             GameRun run = GameRun.Play(game => Script(game), fullVersion: true);
 
             IEnumerable<string> Script(GameRun game)
@@ -27,6 +28,10 @@ namespace AvatarHighFive.Tests
                 party = game.Trace;
                 yield return "A";
                 yield return "";
+                idle = game.Trace;
+                foreach (string line in game.ThreeHits().Concat(game.WaitFor("Legendary@0,0")))
+                    yield return line;
+                yield return "A";
             }
 
             string thirdSwing = party.Substring(party.LastIndexOf("sound: HitSound"));
@@ -40,9 +45,14 @@ namespace AvatarHighFive.Tests
             string lastPartyFrame = party.TrimEnd().Split('\n').Last();
             Assert.Equal(9, Regex.Matches(lastPartyFrame, "avatar:").Count);
 
-            string end = run.Trace.Substring(party.Length);
+            string end = idle.Substring(party.Length);
             Assert.Contains("sound: CrowdHappy stopped", end);
+            Assert.DoesNotContain("sound: CrowdHappy looped", end);
             Assert.Contains(": >rt4 " + flag + "@0,0 Quit@0,0 HighFive@0,0 FistBump@0,0 Hands1@0,0 >screen >rt5 avatar:", end);
+            // The next party opens with the explosion and the crowd again.
+            string secondParty = run.Trace.Substring(idle.Length);
+            Assert.Contains("sound: CrowdHappy looped", secondParty);
+            Assert.Contains("ExplosionTexture@0,0,1280,720[0,0,128,100]", secondParty);
         }
 
         [Fact]

@@ -55,7 +55,8 @@ namespace AvatarHighFive.Tests
                 yield return "LeftThumbstickLeft";
                 Assert.Equal("JPWSS3", Screenshot(game));
                 yield return "";
-                yield return "RightThumbstickLeft";
+                // The right stick pages as the left one does: its right undoes the left.
+                yield return "RightThumbstickRight";
                 Assert.Equal("JPWSS1", Screenshot(game));
                 while (Screenshot(game) == "JPWSS1")
                 {

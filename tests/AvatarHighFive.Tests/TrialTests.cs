@@ -48,6 +48,34 @@ namespace AvatarHighFive.Tests
         }
 
         [Fact]
+        public void APurchaseWhileTheTrialScreenShowsTurnsItIntoTheParty()
+        {
+            string censored = null;
+            string party = null;
+            GameRun run = GameRun.Play(game => Script(game));
+
+            IEnumerable<string> Script(GameRun game)
+            {
+                foreach (string line in game.Start().Concat(game.ThreeHits()).Concat(game.WaitFor("Censored@")))
+                    yield return line;
+                yield return "X";
+                censored = game.Trace;
+                // The purchase goes through, as only a test may make it; the stand-in never sells.
+                Guide.SimulateTrialMode = false;
+                yield return "B";
+                foreach (string line in game.WaitFor("Legendary@0,0"))
+                    yield return line;
+                party = game.Frame;
+            }
+
+            string bought = run.Trace.Substring(censored.Length);
+            Assert.Contains("sound: CrowdHappy looped", bought);
+            Assert.DoesNotContain("Censored@", bought);
+            // The band walks in beside the player's avatar.
+            Assert.Equal(9, Regex.Matches(party, "avatar:").Count);
+        }
+
+        [Fact]
         public void AProfileChangeWhileTheGuideIsOpenReloadsTheAvatar()
         {
             GameRun.Play(game => Script(game));

@@ -258,13 +258,11 @@ namespace Avatar_Jetpack.GameScreens.MenuScreens
             {
                 BoxManager.PreviousBox();
             }
-            // Right stick directions are swapped relative to the left stick and d-pad, so pushing
-            // it right pages the same way as left on the other controls.
-            if (AvatarHighFive.Game1.CheckInput(Buttons.LeftThumbstickLeft) || AvatarHighFive.Game1.CheckInput(Buttons.RightThumbstickRight) || AvatarHighFive.Game1.CheckInput(Buttons.DPadLeft))
+            if (AvatarHighFive.Game1.CheckInput(Buttons.LeftThumbstickLeft) || AvatarHighFive.Game1.CheckInput(Buttons.RightThumbstickLeft) || AvatarHighFive.Game1.CheckInput(Buttons.DPadLeft))
             {
                 BoxManager.NextScreenShot();
             }
-            if (AvatarHighFive.Game1.CheckInput(Buttons.LeftThumbstickRight) || AvatarHighFive.Game1.CheckInput(Buttons.RightThumbstickLeft) || AvatarHighFive.Game1.CheckInput(Buttons.DPadRight))
+            if (AvatarHighFive.Game1.CheckInput(Buttons.LeftThumbstickRight) || AvatarHighFive.Game1.CheckInput(Buttons.RightThumbstickRight) || AvatarHighFive.Game1.CheckInput(Buttons.DPadRight))
             {
                 BoxManager.PrevScreenShot();
             }
