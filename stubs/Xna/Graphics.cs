@@ -255,18 +255,15 @@ namespace Microsoft.Xna.Framework.Graphics
         public EffectParameter this[string name] => parameters.GetValueOrDefault(name);
     }
 
+    /// <summary>No shader runs here, so a value set has nothing to reach.</summary>
     public class EffectParameter
     {
-        internal object Value { get; private set; }
-
         public void SetValue(Matrix value)
         {
-            Value = value;
         }
 
         public void SetValue(Vector4 value)
         {
-            Value = value;
         }
     }
 
