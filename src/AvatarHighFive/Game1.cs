@@ -1901,6 +1901,7 @@ namespace AvatarHighFive
         /// </summary>
         private void ReloadAvatarFunction()
         {
+            UnloadAvatar();
             Change1pAvatar = true;            
             foreach (SignedInGamer Guy in Gamer.SignedInGamers)
             {

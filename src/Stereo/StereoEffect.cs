@@ -122,7 +122,7 @@ namespace Stereo
         private void DrawQuad(ref SpriteBatch sprite, Texture2D texture, Effect effect){
 
             effect.Begin();
-            sprite.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            sprite.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.SaveState);
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
                 pass.Begin();

@@ -1,7 +1,7 @@
 // Stand-in for XNA 3.1, Microsoft.Xna.Framework.Graphics: a graphics device with no pixels. What
 // the game sets and draws goes to the frame's trace line: >screen or >rtK for a render target, a
 // sprite as Name@x,y or Name@x,y,w,h with [sx,sy,sw,sh] and #rrggbbaa, t1=Name for a texture slot,
-// fx:Effect/Pass for a pass begun.
+// fx:Effect/Pass before the first sprite drawn with a pass.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -37,7 +37,8 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public enum SpriteSortMode
     {
-        Deferred
+        Deferred,
+        Immediate
     }
 
     public enum SaveStateMode
@@ -150,9 +151,16 @@ namespace Microsoft.Xna.Framework.Graphics
         public Texture2D GetTexture() => texture;
     }
 
+    /// <summary>
+    /// Like XNA's, the batch applies its own states and shader when it draws: at Begin in Immediate
+    /// mode, where each sprite is drawn in its Draw call, and at End in Deferred mode, which holds
+    /// the sprites until then. A pass begun after those states are applied draws the sprites.
+    /// </summary>
     public class SpriteBatch
     {
+        readonly List<string> deferred = new List<string>();
         bool begun;
+        SpriteSortMode sortMode;
 
         public SpriteBatch(GraphicsDevice graphicsDevice)
         {
@@ -165,6 +173,11 @@ namespace Microsoft.Xna.Framework.Graphics
                 throw new InvalidOperationException("Begin cannot be called again until End has been successfully called.");
             }
             begun = true;
+            this.sortMode = sortMode;
+            if (sortMode == SpriteSortMode.Immediate)
+            {
+                EffectPass.Applied = null;
+            }
         }
 
         public void Draw(Texture2D texture, Vector2 position, Color color)
@@ -190,6 +203,12 @@ namespace Microsoft.Xna.Framework.Graphics
         public void End()
         {
             begun = false;
+            if (sortMode == SpriteSortMode.Deferred)
+            {
+                EffectPass.Applied = null;
+                deferred.ForEach(DrawNow);
+                deferred.Clear();
+            }
         }
 
         void Add(Texture2D texture, string destination, Rectangle? source, Color color)
@@ -199,7 +218,21 @@ namespace Microsoft.Xna.Framework.Graphics
                 throw new InvalidOperationException("Begin must be called successfully before a Draw can be called.");
             }
             string sourceText = source.HasValue ? "[" + Text(source.Value) + "]" : "";
-            Trace.Add(texture.Name + "@" + destination + sourceText + color.Trace);
+            string sprite = texture.Name + "@" + destination + sourceText + color.Trace;
+            if (sortMode == SpriteSortMode.Immediate)
+            {
+                DrawNow(sprite);
+            }
+            else
+            {
+                deferred.Add(sprite);
+            }
+        }
+
+        static void DrawNow(string sprite)
+        {
+            EffectPass.Applied?.DrawWith();
+            Trace.Add(sprite);
         }
 
         static string Text(Rectangle r) => r.X + "," + r.Y + "," + r.Width + "," + r.Height;
@@ -279,7 +312,11 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class EffectPass
     {
+        /// <summary>The pass the device draws with until a sprite batch applies its own shader.</summary>
+        internal static EffectPass Applied;
+
         readonly string name;
+        bool drawnWith;
 
         internal EffectPass(string name)
         {
@@ -288,7 +325,17 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public void Begin()
         {
-            Trace.Add("fx:" + name);
+            Applied = this;
+            drawnWith = false;
+        }
+
+        internal void DrawWith()
+        {
+            if (!drawnWith)
+            {
+                Trace.Add("fx:" + name);
+            }
+            drawnWith = true;
         }
 
         public void End()

@@ -17,6 +17,7 @@ namespace AvatarHighFive.Tests
                 foreach (string line in game.Start())
                     yield return line;
                 yield return "LeftTrigger";
+                // The combine pass must draw the blue eye's quad, with the red eye in slot 1.
                 Assert.Matches(@">screen >rt1 rt4@-4\.49,0#ff0000ff rt5@21\.62,0#ff0000ff HandHere@21\.62,0#ff0000\w\w " +
                     @">rt2 rt4@4\.49,0#0000ffff rt5@-21\.62,0#0000ffff HandHere@-21\.62,0#0000ff\w\w " +
                     @">screen t1=rt1 fx:Combine/Anaglyph rt2@0,0$", game.Frame);

@@ -64,10 +64,9 @@ namespace Avatar_Jetpack.GameScreens.MenuScreens
             {
                 DstPos.Y = CenterPos.Y - (i - selectedIndex) * BoxOffset;
                 DstPos.X = CenterPos.X - (i - selectedIndex) * BoxXOffset;
-                // With eleven boxes the farthest is ten steps away: 255 - 300 is negative and
-                // wraps when cast to byte, so adding boxes or raising AlphaOffset changes the
-                // fade.
-                CurColor.A = (byte)(CenterAlpha - (i - selectedIndex) * AlphaOffset);
+                // With eleven boxes the farthest is ten steps away: 255 - 300 is negative, so the
+                // fade stops at 0.
+                CurColor.A = (byte)System.Math.Max(0, CenterAlpha - (i - selectedIndex) * AlphaOffset);
                 Boxes[i].SetDesired(DstPos, CurColor, .66f);
             }
             // Boxes below the selection mirror the upper ones downward.
@@ -75,7 +74,7 @@ namespace Avatar_Jetpack.GameScreens.MenuScreens
             {
                 DstPos.Y = CenterPos.Y + (selectedIndex - i) * (BoxOffset);
                 DstPos.X = CenterPos.X - (selectedIndex - i)* (BoxXOffset);
-                CurColor.A = (byte)(CenterAlpha - (selectedIndex - i) * AlphaOffset);
+                CurColor.A = (byte)System.Math.Max(0, CenterAlpha - (selectedIndex - i) * AlphaOffset);
                 Boxes[i].SetDesired(DstPos, CurColor, .66f);
             }
             DstPos.Y = (int)CenterPos.Y;
