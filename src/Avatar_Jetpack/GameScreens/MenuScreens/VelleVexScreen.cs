@@ -54,8 +54,6 @@ namespace Avatar_Jetpack.GameScreens.MenuScreens
         }
         public void SetBoxes()
         {
-            // Unused here; box size comes from BoxArtObject.Update.
-            Rectangle Rec = new Rectangle((int)CenterPos.X, (int)CenterPos.Y, 225, 271);
             Color CurColor = Color.White;
             Vector2 DstPos = Vector2.Zero;
             // Boxes above the selection move up and left, 60 pixels up and 20 left per step, and
@@ -103,15 +101,11 @@ namespace Avatar_Jetpack.GameScreens.MenuScreens
             
         }
 
-        /// <summary>
-        /// Names and calls are crossed here: NextScreenShot steps back and PrevScreenShot steps
-        /// forward, and the screen's input mapping depends on that.
-        /// </summary>
-        public void NextScreenShot()
+        public void PreviousScreenShot()
         {
             Boxes[selectedIndex].PreviousScreenShot();
         }
-        public void PrevScreenShot()
+        public void NextScreenShot()
         {
             Boxes[selectedIndex].NextScreenShot();
         }
@@ -259,11 +253,11 @@ namespace Avatar_Jetpack.GameScreens.MenuScreens
             }
             if (AvatarHighFive.Game1.CheckInput(Buttons.LeftThumbstickLeft) || AvatarHighFive.Game1.CheckInput(Buttons.RightThumbstickLeft) || AvatarHighFive.Game1.CheckInput(Buttons.DPadLeft))
             {
-                BoxManager.NextScreenShot();
+                BoxManager.PreviousScreenShot();
             }
             if (AvatarHighFive.Game1.CheckInput(Buttons.LeftThumbstickRight) || AvatarHighFive.Game1.CheckInput(Buttons.RightThumbstickRight) || AvatarHighFive.Game1.CheckInput(Buttons.DPadRight))
             {
-                BoxManager.PrevScreenShot();
+                BoxManager.NextScreenShot();
             }
         }
         public override void Draw(GameTime gameTime, ref SpriteBatch Sprite)
