@@ -548,7 +548,7 @@ namespace AvatarHighFive
                     // 1.8547 = 1.93.
                     if ((HighFiveKeyframe > HighFiveStart) && (HighFiveKeyframe < HighFiveHigh))
                     {
-                        WristScale = MathHelper.Lerp(LowScale, HighScale, (float)(HighFiveKeyframe - HighFiveStart) / (float)(HighFiveHigh - HighFiveStart));
+                        WristScale = MathHelper.Lerp(LowScale, HighScale, (HighFiveKeyframe - HighFiveStart) / (HighFiveHigh - HighFiveStart));
                     }
                     else if ((HighFiveKeyframe > HighFiveHigh) && (HighFiveKeyframe < HighFiveEnd))
                     {
@@ -590,7 +590,7 @@ namespace AvatarHighFive
 
                         // From the peak to the end keyframe the wrist shrinks back from HighScale
                         // to LowScale along the same curve in reverse.
-                        WristScale = MathHelper.Lerp(HighScale, LowScale, (float)(HighFiveKeyframe - HighFiveHigh) / (float)(HighFiveEnd - HighFiveHigh));
+                        WristScale = MathHelper.Lerp(HighScale, LowScale, (HighFiveKeyframe - HighFiveHigh) / (HighFiveEnd - HighFiveHigh));
                     }
 
                     if (PlayerSad)
@@ -696,7 +696,7 @@ namespace AvatarHighFive
                 PartyTime = false;
                 HappyPeople.Stop();
                 PartyBackground = false;
-                PartyBackgrounFirstRun = true;
+                PartyBackgroundFirstRun = true;
                 Balls.Clear();
                 ResetPartExplosions();
                 BackgroundTexture = FlagTexture;
@@ -930,7 +930,7 @@ namespace AvatarHighFive
                 HappyPeople.Stop();
                 NumberHit = 0;
                 PartyBackground = false;
-                PartyBackgrounFirstRun = true;
+                PartyBackgroundFirstRun = true;
                 Balls.Clear();
                 PlayRandomIdle();
                 ResetPartExplosions();
@@ -953,16 +953,16 @@ namespace AvatarHighFive
         /// Set back to true whenever a party ends so the next one replays the opening explosion and
         /// crowd loop.
         /// </summary>
-        bool PartyBackgrounFirstRun = true;
+        bool PartyBackgroundFirstRun = true;
 
         /// <summary>
         /// The big explosion and looped crowd sound start only on the first call of each party.
         /// </summary>
         private void UpdatePartyBackground(GameTime gameTime)
         {
-            if (PartyBackgrounFirstRun)
+            if (PartyBackgroundFirstRun)
             {
-                PartyBackgrounFirstRun = false;                
+                PartyBackgroundFirstRun = false;                
                 BigExplosion.Activate(new Rectangle(0, 0, 1280, 720));
                 HappyPeople.Play();
             }
